@@ -11,6 +11,7 @@ using ELLATRO.WinControl;
 using ELLATRO.CANopenHelper;
 using ELLATRO.EncryptionLib;
 using ELLATRO.CANopenFirmwareDownloader.DAL;
+using ProgressChangedEventArgs = ELLATRO.CANopenHelper.ProgressChangedEventArgs;
 
 namespace ELLATRO.CANopenFirmwareDownloader.AppMain
 {
