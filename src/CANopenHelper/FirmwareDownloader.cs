@@ -157,10 +157,6 @@ namespace ELLATRO.CANopenHelper
             }
             for (int node = first; node <= last && IsOpen; node++)
             {
-                if (report)
-                {
-                    Raise(ProtressTextChanged, string.Format("Scan node 0x{0:X2}", node));
-                }
                 uint productCode, dspRev, armRev, bootRev;
                 string partNumber;
                 if (m_Sdo.Upload((byte)node, ProductCodeIndex, 0x02, ScanTimeout, out productCode) == 0
@@ -181,8 +177,10 @@ namespace ELLATRO.CANopenHelper
                         Raise(StatusChanged, string.Format("Found node 0x{0:X2}: {1}", node, partNumber));
                     }
                 }
+                // Events come last, so a Close that their handlers let through ends the loop.
                 if (report)
                 {
+                    Raise(ProtressTextChanged, string.Format("Scan node 0x{0:X2}", node));
                     Raise(TotalProgressChanged, node - first + 1);
                 }
             }
