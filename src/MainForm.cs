@@ -1123,6 +1123,7 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
             objOpenFileDialog.Filter = "Ellatro Files (*.dl)|*.dl|Sellano/Talvato Files (*.mex)|*.mex|Hex Files (*.hex)|*.hex";
             if (objOpenFileDialog.ShowDialog() == DialogResult.OK)
             {
+                string previousFirmwareFile = txtFirmwareFile.Text;
                 txtFirmwareFile.Text = objOpenFileDialog.FileName;
 
                 //Device DSP AND ARM data frames
@@ -1151,6 +1152,7 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
                         // On failure, the device out value carries the text that is shown to the
                         // user.
                         MessageBox.Show(device, "CAN Open", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        txtFirmwareFile.Text = previousFirmwareFile;
                         return;
                     }
 
@@ -1172,6 +1174,7 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
                     if (!success)
                     {
                         MessageBox.Show(device);
+                        txtFirmwareFile.Text = previousFirmwareFile;
                         return;
                     }
 
@@ -1188,6 +1191,7 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
                     if (!success)
                     {
                         MessageBox.Show(device);
+                        txtFirmwareFile.Text = previousFirmwareFile;
                         return;
                     }
 

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 
+using ELLATRO.CANopenFirmwareDownloader.AppMain;
 using ELLATRO.CANopenHelper;
 using ELLATRO.EncryptionLib;
 using Xunit;
@@ -147,6 +149,24 @@ namespace ELLATRO.CANopenFirmwareDownloader.Tests
             Assert.Contains("data count", device);
             Assert.False(EncryptionHelper.DecryptFileToData(Path.Combine(Path.GetTempPath(), "missing.dl"), out revision, out count, out data, out device));
             Assert.Contains("not found", device);
+        }
+
+        [Fact]
+        public void LoadingABrokenFile_KeepsTheFileLoadedBefore()
+        {
+            Ui.OnOwnThread(() =>
+            {
+                MainForm form = Ui.ShowMainForm();
+                string good = WriteFile("good.mex", MexFile(0x091500, new byte[] { 1, 2, 3 }, 0x091600, 0, new byte[] { 4 }));
+                string bad = WriteFile("broken.mex", new byte[] { 3, 0, 0 });
+
+                Assert.Empty(Ui.Answering(() => Ui.Click(form, "btnLoadFirmware_Click"), good));
+                Assert.Single(Ui.Answering(() => Ui.Click(form, "btnLoadFirmware_Click"), bad));
+                Assert.Equal(good, Ui.Get<TextBox>(form, "txtFirmwareFile").Text);
+                Assert.Equal(new byte[] { 1, 2, 3 }, Ui.Get<List<byte>>(form, "m_DSPDataFrames"));
+                Assert.Equal("091500", Ui.Get<TextBox>(form, "txtDSPFirmwareRev").Text);
+                form.Close();
+            });
         }
     }
 }

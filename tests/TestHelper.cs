@@ -43,9 +43,10 @@ namespace ELLATRO.CANopenFirmwareDownloader.Tests
         }
 
         /// <summary>
-        /// Runs the action, closing each message box it shows, and returns their texts.
+        /// Runs the action, closing each message box it shows, and returns their texts. A file
+        /// dialog that it shows is given fileName and its Open button is pressed.
         /// </summary>
-        public static List<string> Answering(Action action)
+        public static List<string> Answering(Action action, string fileName = null)
         {
             List<string> texts = new List<string>();
             using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
@@ -56,6 +57,12 @@ namespace ELLATRO.CANopenFirmwareDownloader.Tests
                     foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
                     {
                         FieldInfo text = box.GetType().GetField("msgbox_text", Members);
+                        if (text == null && fileName != null)
+                        {
+                            AllControls(box).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = fileName;
+                            AllControls(box).OfType<Button>().First(b => b.Text == "Open").PerformClick();
+                            continue;
+                        }
                         texts.Add(text == null ? box.Text : (string)text.GetValue(box));
                         box.Close();
                     }
@@ -64,6 +71,11 @@ namespace ELLATRO.CANopenFirmwareDownloader.Tests
                 action();
             }
             return texts;
+        }
+
+        private static IEnumerable<Control> AllControls(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(AllControls(c)));
         }
 
         /// <summary>
