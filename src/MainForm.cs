@@ -27,7 +27,7 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
 
         #region event delegate
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void FirmwareDownloader_ProtressTextChanged(object sender, StatusChangedEventArgs e)
+        private void FirmwareDownloader_ProgressTextChanged(object sender, StatusChangedEventArgs e)
         {
             SetCanOpenProgressText(prgTotal, e.Status);
         }
@@ -52,7 +52,7 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
             SetCanOpenProgressValue(prgTotal, e.Progress);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void FirmwareDownloader_StatusChanged1(object sender, StatusChangedEventArgs e)
+        private void FirmwareDownloader_StatusChanged(object sender, StatusChangedEventArgs e)
         {
             SetStatus(e.Status);
         }
@@ -991,8 +991,8 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
 
             // Handlers are attached before Open, so status and progress raised by Open and by the
             // first scan reach the form.
-            m_FirmwareDownloader.StatusChanged += new EventHandler<StatusChangedEventArgs>(FirmwareDownloader_StatusChanged1);
-            m_FirmwareDownloader.ProtressTextChanged += new EventHandler<StatusChangedEventArgs>(FirmwareDownloader_ProtressTextChanged);
+            m_FirmwareDownloader.StatusChanged += new EventHandler<StatusChangedEventArgs>(FirmwareDownloader_StatusChanged);
+            m_FirmwareDownloader.ProgressTextChanged += new EventHandler<StatusChangedEventArgs>(FirmwareDownloader_ProgressTextChanged);
             m_FirmwareDownloader.CurrentProgressMaximumChanged += new EventHandler<ProgressChangedEventArgs>(FirmwareDownloader_CurrentProgressMaximumChanged);
             m_FirmwareDownloader.TotalProgressMaximumChanged += new EventHandler<ProgressChangedEventArgs>(FirmwareDownloader_TotalProgressMaximumChanged);
             m_FirmwareDownloader.CurrentProgressChanged += new EventHandler<ProgressChangedEventArgs>(FirmwareDownloader_CurrentProgressChanged);
@@ -1145,7 +1145,7 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
                 {
                     List<byte> datas = new List<byte>();
                     List<byte> ciphertextDatas = new List<byte>();
-                    EncryptionHelper.InitlizeXorMaxk();
+                    EncryptionHelper.InitializeXorMask();
                     bool success = EncryptionHelper.DecryptFileToData(txtFirmwareFile.Text, out dspFirmwareRev, out dataCount, out datas, out device);
                     if (!success)
                     {

@@ -47,7 +47,7 @@ namespace ELLATRO.CANopenFirmwareDownloader.Tests
             plain.AddRange(BitConverter.GetBytes(dataCount));
             plain.AddRange(data);
             List<byte> masked;
-            EncryptionHelper.InitlizeXorMaxk();
+            EncryptionHelper.InitializeXorMask();
             EncryptionHelper.EncryptData(plain, out masked);
             return masked.ToArray();
         }

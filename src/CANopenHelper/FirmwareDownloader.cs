@@ -31,7 +31,7 @@ namespace ELLATRO.CANopenHelper
 
         #region event
         public event EventHandler<StatusChangedEventArgs> StatusChanged;
-        public event EventHandler<StatusChangedEventArgs> ProtressTextChanged;
+        public event EventHandler<StatusChangedEventArgs> ProgressTextChanged;
         public event EventHandler<ProgressChangedEventArgs> CurrentProgressMaximumChanged;
         public event EventHandler<ProgressChangedEventArgs> TotalProgressMaximumChanged;
         public event EventHandler<ProgressChangedEventArgs> CurrentProgressChanged;
@@ -180,7 +180,7 @@ namespace ELLATRO.CANopenHelper
                 // Events come last, so a Close that their handlers let through ends the loop.
                 if (report)
                 {
-                    Raise(ProtressTextChanged, string.Format("Scan node 0x{0:X2}", node));
+                    Raise(ProgressTextChanged, string.Format("Scan node 0x{0:X2}", node));
                     Raise(TotalProgressChanged, node - first + 1);
                 }
             }
@@ -221,7 +221,7 @@ namespace ELLATRO.CANopenHelper
             {
                 CurrentIDIndex = i;
                 byte node = NodeIDArray[i].NodeID;
-                Raise(ProtressTextChanged, string.Format("Node 0x{0:X2}  {1}/{2}", node, i + 1, total));
+                Raise(ProgressTextChanged, string.Format("Node 0x{0:X2}  {1}/{2}", node, i + 1, total));
                 Raise(StatusChanged, string.Format("Start programming node 0x{0:X2}", node));
 
                 uint result = ProgramNode(node);

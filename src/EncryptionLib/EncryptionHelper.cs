@@ -26,7 +26,7 @@ namespace ELLATRO.EncryptionLib
         /// Builds the 256-byte XOR mask from a linear congruential sequence.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void InitlizeXorMaxk()
+        public static void InitializeXorMask()
         {
             byte[] mask = new byte[256];
             uint seed = 0x2545F491;
