@@ -21,8 +21,8 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
         /// <summary>
         /// These delegates let Control.Invoke run the bar setters on the UI thread.
         /// </summary>
-        private delegate void AddIListItemWithThreadARG(XpProgressBar prgBar, int i);
-        private delegate void AddIListItemTextWithThreadARG(XpProgressBar prgBar, string i);
+        private delegate void ProgressNumberSetter(XpProgressBar progressBar, int value);
+        private delegate void ProgressTextSetter(XpProgressBar progressBar, string text);
         #endregion
 
         #region event delegate
@@ -139,26 +139,26 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
         #endregion
         #region form function
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void SetProgressMaxWithThread(XpProgressBar e, int i)
+        private void SetProgressMaxWithThread(XpProgressBar progressBar, int value)
         {
-            e.PositionMax = i;
+            progressBar.PositionMax = value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void SetCanOpenProgressMax(XpProgressBar e, int i)
+        private void SetCanOpenProgressMax(XpProgressBar progressBar, int value)
         {
             // All controls belong to the form's thread, so checking prgTotal answers for any bar
             // that is passed in.
             if (prgTotal.InvokeRequired)
             {
-                AddIListItemWithThreadARG addmethodx = new AddIListItemWithThreadARG(SetProgressMaxWithThread);
+                ProgressNumberSetter setter = new ProgressNumberSetter(SetProgressMaxWithThread);
 
                 // Invoke blocks the calling thread until the UI thread has applied the value.
-                this.Invoke(addmethodx, new object[] { e, i });
+                this.Invoke(setter, new object[] { progressBar, value });
             }
             else
             {
-                SetProgressMaxWithThread(e, i);
+                SetProgressMaxWithThread(progressBar, value);
             }
         }
 
@@ -170,23 +170,23 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
         /// and lets clicks such as Stop through while the caller keeps the UI thread busy.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void AddIListItemWithThread(XpProgressBar e, int i)
+        private void SetProgressValueWithThread(XpProgressBar progressBar, int value)
         {
-            e.Position = i;
-            if (e.PositionMax < 1000)
+            progressBar.Position = value;
+            if (progressBar.PositionMax < 1000)
             {
                 Application.DoEvents();
             }
-            else if (e.PositionMax < 10000)
+            else if (progressBar.PositionMax < 10000)
             {
-                if ((e.PositionMax - i) < 10 || i % 10 == 0)
+                if ((progressBar.PositionMax - value) < 10 || value % 10 == 0)
                 {
                     Application.DoEvents();
                 }
             }
             else
             {
-                if ((e.PositionMax - i) < 100 || i % 100 == 0)
+                if ((progressBar.PositionMax - value) < 100 || value % 100 == 0)
                 {
                     Application.DoEvents();
                 }
@@ -194,41 +194,41 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void SetCanOpenProgressValue(XpProgressBar e, int i)
+        private void SetCanOpenProgressValue(XpProgressBar progressBar, int value)
         {
             // This uses the same marshalling as SetCanOpenProgressMax, but the target also pumps
             // messages.
             if (prgCurrent.InvokeRequired)
             {
-                AddIListItemWithThreadARG addmethodx = new AddIListItemWithThreadARG(AddIListItemWithThread);
+                ProgressNumberSetter setter = new ProgressNumberSetter(SetProgressValueWithThread);
 
-                this.Invoke(addmethodx, new object[] { e, i });
+                this.Invoke(setter, new object[] { progressBar, value });
             }
             else
             {
-                AddIListItemWithThread(e, i);
+                SetProgressValueWithThread(progressBar, value);
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void AddIListItemWithThread(XpProgressBar e, string i)
+        private void SetProgressTextWithThread(XpProgressBar progressBar, string text)
         {
-            e.Text = i;
+            progressBar.Text = text;
             Application.DoEvents();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void SetCanOpenProgressText(XpProgressBar e, string i)
+        private void SetCanOpenProgressText(XpProgressBar progressBar, string text)
         {
             if (prgCurrent.InvokeRequired)
             {
-                AddIListItemTextWithThreadARG addmethodx = new AddIListItemTextWithThreadARG(AddIListItemWithThread);
+                ProgressTextSetter setter = new ProgressTextSetter(SetProgressTextWithThread);
 
-                this.Invoke(addmethodx, new object[] { e, i });
+                this.Invoke(setter, new object[] { progressBar, text });
             }
             else
             {
-                AddIListItemWithThread(e, i);
+                SetProgressTextWithThread(progressBar, text);
             }
         }
 
