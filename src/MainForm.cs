@@ -262,7 +262,7 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
             btnClose.Enabled = !m_IsDownloading;
             chkSelectAll.Enabled = !m_IsDownloading;
 
-            // Setting chkSelectAll.Checked raises CheckBox1_CheckedChanged, which would check or
+            // Setting chkSelectAll.Checked raises chkSelectAll_CheckedChanged, which would check or
             // uncheck every row. m_SelectAll makes that handler return early. A partial selection
             // leaves the box as it is.
             if (m_SelectAll)
@@ -786,7 +786,7 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
             this.chkSelectAll.TabIndex = 0;
             this.chkSelectAll.Text = "Select All";
             this.chkSelectAll.UseVisualStyleBackColor = true;
-            this.chkSelectAll.CheckedChanged += new System.EventHandler(this.CheckBox1_CheckedChanged);
+            this.chkSelectAll.CheckedChanged += new System.EventHandler(this.chkSelectAll_CheckedChanged);
             // 
             // btnScan
             // 
@@ -1038,7 +1038,7 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
             // shown, and the adapter, file and select-all controls are locked for the whole run.
             m_IsDownloading = true;
             SetActionEnable();
-            DriveRevisionInfo[] nodeId_IdArray = new DriveRevisionInfo[lvwDevice.CheckedItems.Count];
+            DriveRevisionInfo[] nodeIDArray = new DriveRevisionInfo[lvwDevice.CheckedItems.Count];
             DriveRevisionInfo item = null;
             for (int i = 0; i < lvwDevice.CheckedItems.Count; i++)
             {
@@ -1046,10 +1046,10 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
                 item = (DriveRevisionInfo)(lvwDevice.CheckedItems[i].Tag);
                 if (item != null)
                 {
-                    nodeId_IdArray[i] = item;
+                    nodeIDArray[i] = item;
                 }
             }
-            m_FirmwareDownloader.NodeIDArray = nodeId_IdArray;
+            m_FirmwareDownloader.NodeIDArray = nodeIDArray;
             m_FirmwareDownloader.DSPDataFrames = m_DSPDataFrames;
             m_FirmwareDownloader.ARMDataFrames = m_ARMDataFrames;
             // Revisions come from the loaded file and are passed as shown in the text boxes,
@@ -1060,14 +1060,14 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
             m_FirmwareDownloader.DownloadFirmware();
 
             List<DriveRevisionInfo> driveAndLabelList = new List<DriveRevisionInfo>();
-            for (int i = 0; i < nodeId_IdArray.Length; i++)
+            for (int i = 0; i < nodeIDArray.Length; i++)
             {
                 // Each programmed node is rescanned on its own, with start and end both set to its
                 // NodeID, to read its new revisions. The row is updated only when exactly one
                 // drive answers. Index i relies on CheckedItems keeping the order used to build
-                // nodeId_IdArray, which holds because lvwDevice_ItemCheck refuses check changes
+                // nodeIDArray, which holds because lvwDevice_ItemCheck refuses check changes
                 // while m_IsDownloading is true.
-                driveAndLabelList = m_FirmwareDownloader.Scan(nodeId_IdArray[i].NodeID, nodeId_IdArray[i].NodeID, false);
+                driveAndLabelList = m_FirmwareDownloader.Scan(nodeIDArray[i].NodeID, nodeIDArray[i].NodeID, false);
 
                 if (driveAndLabelList.Count == 1)
                 {
@@ -1268,7 +1268,7 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
             SetActionEnable();
         }
         #endregion
-        #region XXXX
+        #region drive list, keys and stop
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void lvwDevice_SelectedIndexChanged(object sender, System.EventArgs e)
         {
@@ -1338,7 +1338,7 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void CheckBox1_CheckedChanged(object sender, System.EventArgs e)
+        private void chkSelectAll_CheckedChanged(object sender, System.EventArgs e)
         {
             if (m_SelectAll)
             {
