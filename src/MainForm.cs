@@ -860,7 +860,6 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
 
             //DriveModels table
             DriveModels driveTable = new DriveModels();
-            string shortModelName = String.Format("4 Digits", EnumDescription.GetFieldText(AppSettings.CompanyFlag));
 
             DataTable dTable = driveTable.GetDriveModelsList();
             // Without any drive model rows the message loop is ended and the form does not go on.
