@@ -982,10 +982,10 @@ namespace ELLATRO.CANopenFirmwareDownloader.AppMain
             // example, "250K" gives the value 3.
             m_DownloadBitRate = (EnumBaudRate)cmbBitRate.SelectedIndex;
 
-            //3. 将下载速率传递给MoonsDownloader
+            //将下载速率传递给MoonsDownloader
             m_FirmwareDownloader.DownloadBitRate = m_DownloadBitRate;
 
-            //4.传递驱动器列表给下载动态链接库
+            //传递驱动器列表给下载动态链接库
             m_FirmwareDownloader.DriveModelsTable = AppSettings.DriveModelsTable;
 
             // Handlers are attached before Open, so status and progress raised by Open and by the
